@@ -80,7 +80,7 @@ public partial class LocalPlayer
         AccNameBlock.Text = Config.AccountName;
         LiveDataGrid.ItemsSource = new Entries();
         FavoriteDataGrid.ItemsSource = Config.Favorites;
-        foreach (var grid in new[] { LiveDataGrid, VodDataGrid, SeriesDataGrid, FavoriteDataGrid })
+        foreach (var grid in Grids)
         {
             grid.IsReadOnly = true;
             grid.MouseDoubleClick += DataGrid_MouseDoubleClick;
@@ -122,6 +122,8 @@ public partial class LocalPlayer
         _uiTimer.Elapsed += (_, _) => Dispatcher.InvokeAsync(UiTimer_Tick);
         _uiTimer.Start();
     }
+
+    private DataGrid[] Grids => new[] { LiveDataGrid, VodDataGrid, SeriesDataGrid, FavoriteDataGrid };
 
     private Entries LiveEntries => (Entries)LiveDataGrid.ItemsSource;
 
@@ -347,8 +349,7 @@ public partial class LocalPlayer
 
     private void PlayNeighbour(int step)
     {
-        var list = new[] { LiveDataGrid, VodDataGrid, SeriesDataGrid, FavoriteDataGrid }
-            .Select(g => (Entries?)g.ItemsSource).FirstOrDefault(l => l != null && l.Contains(CurrentEntry));
+        var list = Grids.Select(g => (Entries?)g.ItemsSource).FirstOrDefault(l => l != null && l.Contains(CurrentEntry));
         if (list == null)
             return;
         var index = list.IndexOf(CurrentEntry) + step;
@@ -560,10 +561,11 @@ public partial class LocalPlayer
             var counts = new List<string>();
             foreach (var grid in tabItems.Select(t => t.Content).OfType<DockPanel>().Select(p => (DataGrid)p.Children[1]))
             {
-                var categories = await Portal.GetCategoriesAsync(TabName(grid));
+                var tab = TabName(grid);
+                var categories = await Portal.GetCategoriesAsync(tab);
                 _categories[grid] = categories;
                 grid.ItemsSource = new Entries(categories);
-                counts.Add($"{TabName(grid)}: {categories.Count}");
+                counts.Add($"{tab}: {categories.Count}");
             }
             return "Categories loaded: " + string.Join(", ", counts);
         }
