@@ -58,7 +58,7 @@ public partial class LocalPlayer
 #nullable restore
 
     private static readonly string[] Ratios = { "Default", "16:9", "4:3", "1:1", "16:10", "2.21:1", "2.35:1", "2.39:1", "5:4", "5:3", "1.85:1" };
-    private readonly Timer _clockTtimer = new(1000);
+    private readonly Timer _clockTimer = new(1000);
     private readonly Timer _uiTimer = new(1000);
     private readonly Duration _thicknessDuration = new(TimeSpan.FromSeconds(0.3));
     private readonly Dictionary<DataGrid, List<ListEntry>> _categories = new();
@@ -107,7 +107,7 @@ public partial class LocalPlayer
             Focus();
             ReloadAccountButton_Click(this, new RoutedEventArgs());
         };
-        _clockTtimer.Elapsed += (_, _) => Dispatcher.InvokeAsync(() =>
+        _clockTimer.Elapsed += (_, _) => Dispatcher.InvokeAsync(() =>
         {
             var now = DateTime.Now;
             DigClock.Hours = now.Hour;
@@ -116,7 +116,7 @@ public partial class LocalPlayer
         });
         if (Config.IsDigitalClock)
         {
-            _clockTtimer.Start();
+            _clockTimer.Start();
             GetStoryboardResource<Storyboard>("Alpha0To3").Begin(DigClock);
         }
         _uiTimer.Elapsed += (_, _) => Dispatcher.InvokeAsync(UiTimer_Tick);
@@ -196,7 +196,7 @@ public partial class LocalPlayer
 
     public void Return()
     {
-        _clockTtimer.Stop();
+        _clockTimer.Stop();
         _uiTimer.Stop();
         _player?.Dispose();
     }

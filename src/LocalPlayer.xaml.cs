@@ -70,12 +70,12 @@ namespace belreren.Pages.VideoPlayer
                 DigClock.Hours = currentTime.Hour;
                 DigClock.Minutes = currentTime.Minute;
                 DigClock.Seconds = currentTime.Second;
-                _clockTtimer.Start();
+                _clockTimer.Start();
                 GetStoryboardResource<Storyboard>("Alpha0To3").Clone().Begin(DigClock);
             }
             else
             {
-                _clockTtimer.Stop();
+                _clockTimer.Stop();
                 GetStoryboardResource<Storyboard>("Alpha3To0").Clone().Begin(DigClock);
                 // Switching the clock off always puts the recording markers back in their upper
                 // place, whether or not recording is on.
