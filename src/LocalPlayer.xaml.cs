@@ -95,8 +95,8 @@ namespace belreren.Pages.VideoPlayer
             var tabItems = ReloadPathAcc.GetTabItems();
             // Only enabled tabs are passed to the category load.
             var listData = tabItems.Where(x => x.IsEnabled).ToList();
-            var resultRandom = await LoadApiCategories(listData);
-            MainWindow.Log.Write(resultRandom);
+            var result = await LoadApiCategories(listData);
+            MainWindow.Log.Write(result);
         }
 
         #endregion
