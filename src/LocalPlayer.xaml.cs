@@ -582,13 +582,12 @@ namespace belreren.Pages.VideoPlayer
             if (playerTrackList is {Count: > 0})
             {
                 // A track menu is built only when there is more than one track to choose from.
-                var exv = playerTrackList.TryGetValue(TrackType.Video, out var listVideo) && listVideo != null && listVideo.Count > 1;
-                if (exv)
+                if (playerTrackList.TryGetValue(TrackType.Video, out var listVideo) && listVideo != null && listVideo.Count > 1)
                 {
                     var videoTrack = _player.VideoTrack;
                     // Tag holds the parsed track id for the click handler; a key that is not an
                     // integer makes int.Parse throw.
-                    listVideo!.ForEachEnumerable(k =>
+                    listVideo.ForEachEnumerable(k =>
                     {
                         var item = new MenuItem
                         {
@@ -602,11 +601,10 @@ namespace belreren.Pages.VideoPlayer
                     VideoTrackMenu.IsEnabled = true;
                 }
 
-                var exa = playerTrackList.TryGetValue(TrackType.Audio, out var listAudio) && listAudio != null && listAudio.Count > 1;
-                if (exa)
+                if (playerTrackList.TryGetValue(TrackType.Audio, out var listAudio) && listAudio != null && listAudio.Count > 1)
                 {
                     var audioTrack = _player.AudioTrack;
-                    listAudio!.ForEachEnumerable(k =>
+                    listAudio.ForEachEnumerable(k =>
                     {
                         var item = new MenuItem
                         {
@@ -620,11 +618,10 @@ namespace belreren.Pages.VideoPlayer
                     AudioTrackMenu.IsEnabled = true;
                 }
 
-                var exsub = playerTrackList.TryGetValue(TrackType.Subtitle, out var listSub) && listSub != null && listSub.Count > 1;
-                if (exsub)
+                if (playerTrackList.TryGetValue(TrackType.Subtitle, out var listSub) && listSub != null && listSub.Count > 1)
                 {
                     var subtitleTrack = _player.SubtitleTrack;
-                    listSub!.ForEachEnumerable(k =>
+                    listSub.ForEachEnumerable(k =>
                     {
                         var item = new MenuItem
                         {
