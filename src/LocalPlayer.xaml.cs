@@ -129,9 +129,8 @@ namespace belreren.Pages.VideoPlayer
                 };
                 sb.Begin(RightPanel);
 
-                // Equals -PlaylistWidth; a negative right margin of the panel's full width slides
-                // it off the right edge, e.g. 300 becomes 0 - 300 = -300.
-                var playlistNegativeWidth = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2;
+                // A negative right margin of the panel's full width slides it off the right edge.
+                var playlistNegativeWidth = -MainWindow.ConfigMng.Instance.PlaylistWidth;
                 var thicknessAnimationRightPanel = new ThicknessAnimation(new Thickness(0, 0, playlistNegativeWidth, 0),
                              _thicknessDuration);
                 RightPanel.BeginAnimation(MarginProperty, thicknessAnimationRightPanel);
