@@ -37,7 +37,7 @@ namespace belreren.Pages.VideoPlayer
     {
         #region Player Menu Items
 
-        #region REC
+        #region PLAYLIST
 
         private void PlaylistButton_Click(object sender, RoutedEventArgs e)
         {
@@ -84,7 +84,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        #endregion REC
+        #endregion DIGITAL CLOCK
 
         #endregion Player Menu Items
 
@@ -101,7 +101,7 @@ namespace belreren.Pages.VideoPlayer
 
         #endregion
 
-        #region Hide Playlist Pannel
+        #region Hide Playlist Panel
 
         private void HidePlaylist_Click(object sender, RoutedEventArgs e)
         {
