@@ -168,9 +168,9 @@ namespace belreren.Pages.VideoPlayer
             // visible, and the saved width follows it.
             if (RightPanel.Width > ActualWidth - 100)
             {
-                var x = ActualWidth - 100;
-                RightPanel.Width = x;
-                MainWindow.ConfigMng.Instance.PlaylistWidth = x;
+                var maxWidth = ActualWidth - 100;
+                RightPanel.Width = maxWidth;
+                MainWindow.ConfigMng.Instance.PlaylistWidth = maxWidth;
             }
         }
 
